@@ -295,5 +295,33 @@ namespace psa9dumpagent
             }
             return res;            
         }
+
+        /// <summary>
+        /// Copies an archive into the dump as it is, under the owner's path and content file name
+        /// with the given extension, and attaches its cid to Object.
+        /// </summary>
+        public Cid PutFile(object Object, CidType cidType, string file, string extension, object Owner, string filePrefix)
+        {
+            string domDir = m_dumpAgent.FsCreator.GetObjectPath(Owner);
+            string contentFile = m_dumpAgent.FsCreator.GetObjectContentFileName(Owner, filePrefix, extension, false);
+            Directory.CreateDirectory(Path.Combine(m_dumpAgent.DumpEnv.DumpDir, domDir));
+            File.Copy(file, Path.Combine(m_dumpAgent.DumpEnv.DumpDir, domDir, contentFile), true);
+            Cid cid = m_dumpAgent.DumpEnv.CreateCid(cidType, domDir, contentFile);
+            AddCidToObjectContent(Object, cid);
+            return cid;
+        }
+
+        /// <summary>
+        /// Attaches a cid for content left on the source server (deferred content mode): it names
+        /// the object's content file, with size 0, and nothing is stored in the dump.
+        /// </summary>
+        public bool AddRemoteStub(object Object, CidType cidType)
+        {
+            Cid cid = new Cid();
+            cid.type = new CidTypeEntity(cidType);
+            cid.path = m_dumpAgent.FsCreator.GetObjectPath(Object);
+            cid.ContentFile = new ContentFile[] { new ContentFile { Value = m_dumpAgent.FsCreator.GetObjectContentFileName(Object, cidType.ToString(), string.Empty, false) } };
+            return AddCidToObjectContent(Object, cid);
+        }
     }
 }

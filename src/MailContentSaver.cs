@@ -96,12 +96,12 @@ namespace psa9dumpagent
             {
                 m_env.addDebug("Mail content backup started");
 
-                // In deferred mode only a stub is added and the event is never set here, so
-                // WaitFor does not return on this path.
+                // In deferred mode only a stub is added, then waiters are released.
                 if (m_dumpEnv.Params.m_deferredContentMode)
                 {
                     m_env.addDebug("Adding stub for remote mail content");
                     m_contentBuilder.AddRemoteStub(m_mailSystem, CidType.MAILBOXCONTENT);
+                    m_waitObject.Set();
                 }
                 else
                 {

@@ -115,8 +115,9 @@ namespace psa9dumpagent.Dumpers
 
                 // All attachment copies must finish before this call, because the directory is
                 // read as a whole here.
-                Cid sharedMailboxCid = m_contentBuilder.AddDirectoryToContent(mailSystem, CID.Shared_mailbox_content, 
+                m_contentBuilder.AddDirectoryToContent(mailSystem, CID.Shared_mailbox_content, 
                     tempRoot, m_domain, "attaches");
+                Cid sharedMailboxCid = m_contentBuilder.GetCidByType(mailSystem, CID.Shared_mailbox_content);
 
                 foreach (KeyValuePair<MailUser, string[]> items in m_autorespondersAttachments)
                 {
