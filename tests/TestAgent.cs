@@ -44,7 +44,7 @@ namespace psa9dumpagent.Tests
         public void Insert(string table, params object[] columnsAndValues)
         {
             var columns = Enumerable.Range(0, columnsAndValues.Length / 2).Select(i => columnsAndValues[2 * i]);
-            Execute(string.Format("INSERT INTO `{0}` (`{1}`) VALUES (@p{2})", table, string.Join("`, `", columns),
+            Execute(string.Format("INSERT INTO `{0}`.`{1}` (`{2}`) VALUES (@p{3})", m_db.Database, table, string.Join("`, `", columns),
                 string.Join(", @p", Enumerable.Range(0, columnsAndValues.Length / 2))), columnsAndValues);
         }
 
@@ -66,12 +66,8 @@ namespace psa9dumpagent.Tests
             using (MySqlCommand command = new MySqlCommand(sql, connection))
             {
                 connection.Open();
-                if (columnsAndValues != null)
-                {
-                    connection.ChangeDatabase(m_db.Database);
-                    for (int i = 1; i < columnsAndValues.Length; i += 2)
-                        command.Parameters.AddWithValue("@p" + i / 2, columnsAndValues[i]);
-                }
+                for (int i = 1; columnsAndValues != null && i < columnsAndValues.Length; i += 2)
+                    command.Parameters.AddWithValue("@p" + i / 2, columnsAndValues[i]);
                 command.ExecuteNonQuery();
             }
         }
