@@ -44,10 +44,11 @@ namespace psadumpagent
             {
                 foreach (XmlElement domain in doc.SelectNodes("/accounts/domain"))
                 {
+                    string domainName = domain.GetAttribute("Storedname");
                     foreach (XmlElement mailName in domain.SelectNodes("mailname"))
                     {
                         string user = mailName.GetAttribute("name");
-                        string dir = Psafactory.ServerPath("mailnames", domain.GetAttribute("Storedname"), user);
+                        string dir = Psafactory.ServerPath("mailnames", domainName, user);
                         if (!Directory.Exists(dir))
                         {
                             ErrorEventHandler handler = OnReadingStreamError;
@@ -55,7 +56,7 @@ namespace psadumpagent
                                 handler(new DirectoryNotFoundException("Cannot read mailbox " + dir));
                             continue;
                         }
-                        string prefix = user + "@" + domain.GetAttribute("Storedname") + "/";
+                        string prefix = user + "@" + domainName + "/";
                         foreach (string file in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
                             zip.CreateEntryFromFile(file, prefix + Path.GetRelativePath(dir, file).Replace('\\', '/'));
                     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Xml;
 using psa.idna;
@@ -34,18 +35,12 @@ namespace psadumpagent
             using (XmlWriter writer = XmlWriter.Create(result))
             {
                 writer.WriteStartElement("accounts");
-                List<string> domains = new List<string>();
-                foreach (MailName mn in m_mailNames)
-                    if (!domains.Contains(mn.DomainName))
-                        domains.Add(mn.DomainName);
-                foreach (string domain in domains)
+                foreach (IGrouping<string, MailName> domain in m_mailNames.GroupBy(mn => mn.DomainName))
                 {
                     writer.WriteStartElement("domain");
-                    WriteDomainElementAttributes(domain, writer);
-                    foreach (MailName mn in m_mailNames)
+                    WriteDomainElementAttributes(domain.Key, writer);
+                    foreach (MailName mn in domain)
                     {
-                        if (mn.DomainName != domain)
-                            continue;
                         writer.WriteStartElement("mailname");
                         writer.WriteAttributeString("name", mn.UserName);
                         writer.WriteAttributeString("password", mn.Password);
