@@ -111,8 +111,6 @@ namespace psa9dumpagent
                     try
                     {
                         m_env.addDebug(String.Format("Backuping mail content to file: {0}", archName));
-                        // The handler is added on every run and never removed, so repeated runs
-                        // report each stream error more than once.
                         PSAMailBackupRestoreStarter.OnReadingStreamError += new PSAMailBackupRestoreStarter.ErrorEventHandler(PSAMailBackupRestoreStarter_OnReadingStreamError);
                         PSAMailBackupRestoreStarter.StartMailContentBackup("Mail content saving", GetAccountsStr(), LogDir, archName);
 
@@ -143,6 +141,7 @@ namespace psa9dumpagent
                         // after an error or early return.
                         if (File.Exists(archName))
                             File.Delete(archName);
+                        PSAMailBackupRestoreStarter.OnReadingStreamError -= new PSAMailBackupRestoreStarter.ErrorEventHandler(PSAMailBackupRestoreStarter_OnReadingStreamError);
                         m_waitObject.Set();
                     }
                 }

@@ -1,5 +1,6 @@
 -- Stand-in for the panel's database "psa": the tables and columns that the dumpers and the start
 -- read, in their exact case (see README). Tables are created only when missing, so rows stay.
+ALTER DATABASE CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci;
 CREATE TABLE IF NOT EXISTS domains (id INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY, name VARCHAR(255) NOT NULL);
 CREATE TABLE IF NOT EXISTS accounts (id INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY, password TEXT);
 CREATE TABLE IF NOT EXISTS Skins (id INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY, name VARCHAR(255) NOT NULL);

@@ -30,6 +30,12 @@ namespace psa9dumpagent.Tests
                 Assert.True(content.AddDirectoryToContent(mailSystem, CidType.MAILBOXCONTENT, dir, site, "all"));
                 Assert.True(content.AddDirectoryToContent(mailSystem, CidType.MAILBOX, dir, site, "some", new[] { "b" }));
                 Assert.True(content.AddFileToContent(mailSystem, CidType.Spamassassin_content, file, site, "file"));
+                long firstSize = content.GetCidByType(mailSystem, CidType.Spamassassin_content).ContentFile.Single().size;
+                File.WriteAllText(file, "a longer text, archived again");
+                Assert.True(content.AddFileToContent(mailSystem, CidType.Spamassassin_content, file, site, "file"));
+                ContentFile again = mailSystem.content.cid.Single(c => c.type.Value == CidType.Spamassassin_content).ContentFile.Single();
+                Assert.NotEqual(firstSize, again.size);
+                Assert.Equal(new FileInfo(Path.Combine(t.DumpDir, "sites", "example.com", again.Value)).Length, again.size);
                 Cid all = content.GetCidByType(mailSystem, CidType.MAILBOXCONTENT);
                 Assert.Equal(Path.Combine("sites", "example.com"), all.path);
                 Assert.Equal("all_example.com", all.ContentFile.Single().Value);

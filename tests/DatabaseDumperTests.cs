@@ -121,8 +121,8 @@ namespace psa9dumpagent.Tests
                 foreach (string[] item in new[] {
                     new[] { "mysql_default_storage_engine", "" }, new[] { "MYSQL_STRICT_MODE", "1" }, new[] { "cache_quotas", "" },
                     new[] { "overuse_block", "false" }, new[] { "overuse_notify", "true" }, new[] { "unknown_item", "x" },
-                    new[] { "FPM_MAX_REQUESTS", "100" }, new[] { "tmpl_pool_id", "3" }, new[] { "shared_template", "true" },
-                    new[] { "logrotation_id", "4" } })
+                    new[] { "fpm_max_requests", "" }, new[] { "fpm_process_idle_timeout", "60" }, new[] { "tmpl_pool_id", "3" },
+                    new[] { "shared_template", "true" }, new[] { "logrotation_id", "4" } })
                     t.Insert("TmplData", "tmpl_id", 10, "element", item[0], "value", item[1]);
                 t.Insert("TmplData", "tmpl_id", 11, "element", "cache_quotas", "value", "yes");
 
@@ -131,7 +131,7 @@ namespace psa9dumpagent.Tests
                 Template first = templates.Single(x => x.id == "10");
                 Assert.Equal("Default", first.name);
                 Assert.Equal(TemplateType.Domain, first.type);
-                Assert.Equal(new[] { "OVERUSE_POLICY=notify", "FPM_MAX_REQUESTS=100", "MYSQL_DEFAULT_STORAGE_ENGINE=none", "MYSQL_STRICT_MODE=true" },
+                Assert.Equal(new[] { "OVERUSE_POLICY=notify", "FPM_PROCESS_IDLE_TIMEOUT=60", "MYSQL_DEFAULT_STORAGE_ENGINE=none", "MYSQL_STRICT_MODE=true" },
                     first.templateItem.Select(i => i.name.Value + "=" + i.Value).OrderBy(s => s.StartsWith("MYSQL")));
                 Assert.Equal("192.0.2.10", first.ip_pool.ip.Single().ipAddress.Value);
                 Assert.Equal("shared", first.ip_pool.ip.Single().ipType.Value);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Text.RegularExpressions;
 using psa9dumpagent.Dumpers;
 using psadumpschema;
 using psadumpschema.Types;
@@ -33,7 +34,7 @@ namespace psa9dumpagent.Tests
             t.Insert("mail_aliases", "mn_id", 1, "alias", "office");
             t.Insert("mail_redir", "mn_id", 1, "address", "team@example.org");
             t.Insert("mail_resp", "id", 1, "mn_id", 1, "resp_name", "away", "resp_on", "TRUE", "key_where", "subj", "keystr", "urgent",
-                "subject", "Hi", "reply_to", "noreply@example.com", "text", "Away", "ishtml", "false", "ans_freq", 10, "mem_limit", 100);
+                "subject", "Re: ☃", "reply_to", "noreply@example.com", "text", "Away", "ishtml", "false", "ans_freq", 10, "mem_limit", 100);
             t.Insert("resp_forward", "rn_id", 1, "address", "fw@example.org");
             t.Insert("resp_attach", "rn_id", 1, "filename", "file.pdf");
             t.Insert("sa_conf", "id", 1, "mailname", "info@example.com", "flt_enabled", "user");
@@ -70,7 +71,7 @@ namespace psa9dumpagent.Tests
                 Assert.True(prefs.autoresponders.enabled.Value);
                 Assert.Equal("file.pdf", prefs.autoresponders.attach.Single().file);
                 MailAutoresponder away = prefs.autoresponders.autoresponder.Single();
-                Assert.Equal(new[] { "away", "SGk=", "QXdheQ==", "noreply@example.com", "subj:urgent", "fw@example.org", "file.pdf", null },
+                Assert.Equal(new[] { "away", "UmU6IOKYgw==", "QXdheQ==", "noreply@example.com", "subj:urgent", "fw@example.org", "file.pdf", null },
                     new[] { away.name, away.subject, away.text.Value, away.replyto, away.require, away.redirect, away.attach.Single().file, away.contentType });
                 Assert.Equal(OnOffStatusType.On, away.status.Value);
                 Assert.Equal(new[] { "AutoresponderNumber:10", "Immunity:100" }, away.autoresponderLimit.Select(l => l.name.Value + ":" + l.Value));
@@ -141,9 +142,12 @@ namespace psa9dumpagent.Tests
                 List<MailUser> users = dumper.DumpMailUsers(mailSystem, null);
                 dumper.DumpMailUsers(mailSystem, null);
                 t.Agent.EndMailNamesDump();
+                t.Agent.BeginMailNamesDump(new Mailsystem(), Domain);
+                dumper.DumpMailUsers(new Mailsystem(), null);
+                t.Agent.EndMailNamesDump();
 
                 Assert.Contains("[error] The mail name 'info@example.com' has been already added to mail content backup", t.Log);
-                Assert.Contains("[warning] Mail content backup failed with error: Cannot read mailbox", t.Log);
+                Assert.Equal(2, Regex.Matches(t.Log, @"\[warning\] Mail content backup failed with error: Cannot read mailbox").Count);
                 Cid archive = t.Agent.CreateContentBuilder().GetCidByType(mailSystem, CidType.MAILBOXCONTENT);
                 using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(t.DumpDir, archive.path, archive.ContentFile.Single().Value)))
                     Assert.Equal("info@example.com/cur/1.eml", zip.Entries.Single().FullName);

@@ -298,14 +298,13 @@ namespace psa9dumpagent.Dumpers
 
             foreach (TemplateItemName itemName in phpHandlerNameGroup)
             {
-                // Keys are looked up by the exact enum name, so these lookups are case-sensitive,
-                // unlike the parse in the generic loop.
-                if (templateItemsData.ContainsKey(itemName.ToString()))
+                // The settings are stored under the lower-case form of the enum name.
+                if (templateItemsData.ContainsKey(itemName.ToString().ToLowerInvariant()))
                 {
-                    string itemValue = templateItemsData[itemName.ToString()];
+                    string itemValue = templateItemsData[itemName.ToString().ToLowerInvariant()];
                     // The key is removed even when its value is empty, so an empty FPM setting is
                     // never written.
-                    templateItemsData.Remove(itemName.ToString());
+                    templateItemsData.Remove(itemName.ToString().ToLowerInvariant());
 
                     if(! String.IsNullOrEmpty(itemValue))
                     {

@@ -68,6 +68,7 @@ namespace psadumpagent
         {
             string archive = Path.Combine(DumpDir, domDir, contentFile);
             Directory.CreateDirectory(Path.GetDirectoryName(archive));
+            File.Delete(archive);
             int entries = 0;
             using (ZipArchive zip = ZipFile.Open(archive, ZipArchiveMode.Create))
             {
