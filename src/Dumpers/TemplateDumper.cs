@@ -299,12 +299,13 @@ namespace psa9dumpagent.Dumpers
             foreach (TemplateItemName itemName in phpHandlerNameGroup)
             {
                 // The settings are stored under the lower-case form of the enum name.
-                if (templateItemsData.ContainsKey(itemName.ToString().ToLowerInvariant()))
+                string storedName = itemName.ToString().ToLowerInvariant();
+                if (templateItemsData.ContainsKey(storedName))
                 {
-                    string itemValue = templateItemsData[itemName.ToString().ToLowerInvariant()];
+                    string itemValue = templateItemsData[storedName];
                     // The key is removed even when its value is empty, so an empty FPM setting is
                     // never written.
-                    templateItemsData.Remove(itemName.ToString().ToLowerInvariant());
+                    templateItemsData.Remove(storedName);
 
                     if(! String.IsNullOrEmpty(itemValue))
                     {
