@@ -81,9 +81,9 @@ namespace psa9dumpagent
             {
                 DomainContent domainVhost = s_domainVhost[domain.name];
 
-                // The match is a plain prefix test, so "/v/ab" also matches root "/v/a" and gives
-                // the relative path "b".
-                if (domainVhost.domainVhost != null && domainVhost.RootPath != null && directoryToBackup.StartsWith(domainVhost.RootPath))
+                // Only the root itself or a path inside it matches, so "/v/ab" is not under root "/v/a".
+                if (domainVhost.domainVhost != null && domainVhost.RootPath != null && (directoryToBackup == domainVhost.RootPath
+                    || directoryToBackup.StartsWith(domainVhost.RootPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar)))
                 {
                     m_dumpEnv.addDebug(String.Format("Add reffed Cid '{0}'", cidType), directoryToBackup);
                     AddCidToObjectContent(Object, domainVhost.domainVhost.GetRefCid(cidType, directoryToBackup.Substring(domainVhost.RootPath.Length)

@@ -467,8 +467,7 @@ namespace psa9dumpagent.Dumpers
                 foreach (string attachFileName in attachList)
                 {
                     DumpEnv.addDebug("Attach found " + attachFileName);
-                    // Empty names are left out of the schema list, but the full raw list, empties
-                    // included, is kept for copying later.
+                    // Empty names are left out of the schema list and of the files copied later.
                     if (String.IsNullOrEmpty(attachFileName))
                         continue;
 
@@ -478,8 +477,9 @@ namespace psa9dumpagent.Dumpers
                     listAttach.Add(mailNameAutoRespAttach);
                 }
                 
-                // Stored only when the listing returned at least one entry.
-                m_autorespondersAttachments[mailUser] = attachList;
+                // Stored only when the listing named at least one file.
+                if (listAttach.Count > 0)
+                    m_autorespondersAttachments[mailUser] = Array.FindAll(attachList, attach => !String.IsNullOrEmpty(attach));
 
                 mailUser.preferences.autoresponders.attach = listAttach.ToArray();
             }
