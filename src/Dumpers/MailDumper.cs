@@ -464,12 +464,14 @@ namespace psa9dumpagent.Dumpers
                     return;
 
                 List<MailAutoresponderAttach> listAttach = new List<MailAutoresponderAttach>();
+                List<string> attachFiles = new List<string>();
                 foreach (string attachFileName in attachList)
                 {
                     DumpEnv.addDebug("Attach found " + attachFileName);
                     // Empty names are left out of the schema list and of the files copied later.
                     if (String.IsNullOrEmpty(attachFileName))
                         continue;
+                    attachFiles.Add(attachFileName);
 
                     MailAutoresponderAttach mailNameAutoRespAttach = new MailAutoresponderAttach();
                     mailNameAutoRespAttach.file = Path.GetFileName(attachFileName);
@@ -478,8 +480,8 @@ namespace psa9dumpagent.Dumpers
                 }
                 
                 // Stored only when the listing named at least one file.
-                if (listAttach.Count > 0)
-                    m_autorespondersAttachments[mailUser] = Array.FindAll(attachList, attach => !String.IsNullOrEmpty(attach));
+                if (attachFiles.Count > 0)
+                    m_autorespondersAttachments[mailUser] = attachFiles.ToArray();
 
                 mailUser.preferences.autoresponders.attach = listAttach.ToArray();
             }
