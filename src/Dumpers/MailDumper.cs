@@ -8,7 +8,6 @@ using psadumpschema.exceptions;
 using psadumpschema.Types;
 using psa.idna;
 using CID = psadumpschema.Types.CidType;
-using AttachType = psadumpschema.Types.VirusfilterStateType;
 using System.IO;
 
 namespace psa9dumpagent.Dumpers
@@ -183,25 +182,25 @@ namespace psa9dumpagent.Dumpers
                 // Result of the two antivirus flags: incoming only gives Incoming, outgoing only
                 // gives Outgoing, both give Yes, both false give No. Neither key present gives no
                 // virusfilter element.
-                AttachType? attachType = null;
+                VirusfilterStateType? virusfilterState = null;
                 
                 if(mailParams.ContainsKey(PARAM_ANTIVIR_INCOMING))
-                    attachType = "true" == mailParams[PARAM_ANTIVIR_INCOMING] ? AttachType.Incoming : AttachType.No;
+                    virusfilterState = "true" == mailParams[PARAM_ANTIVIR_INCOMING] ? VirusfilterStateType.Incoming : VirusfilterStateType.No;
 
                 // The outgoing flag is applied second so that it can combine with an Incoming
                 // value already set by the incoming flag.
                 if (mailParams.ContainsKey(PARAM_ANTIVIR_OUTGOING))
                 {
                     if ("true" == mailParams[PARAM_ANTIVIR_OUTGOING])
-                        attachType = (attachType.HasValue && attachType.Value == AttachType.Incoming) ? AttachType.Yes : AttachType.Outgoing;
+                        virusfilterState = (virusfilterState.HasValue && virusfilterState.Value == VirusfilterStateType.Incoming) ? VirusfilterStateType.Yes : VirusfilterStateType.Outgoing;
                     else
-                        attachType = (attachType.HasValue && attachType.Value == AttachType.Incoming) ? AttachType.Incoming : AttachType.No;
+                        virusfilterState = (virusfilterState.HasValue && virusfilterState.Value == VirusfilterStateType.Incoming) ? VirusfilterStateType.Incoming : VirusfilterStateType.No;
                 }
 
-                if (attachType.HasValue)
+                if (virusfilterState.HasValue)
                 {
                     mailUser.preferences.virusfilter = new Virusfilter();
-                    mailUser.preferences.virusfilter.state = new VirusfilterStateEntity(attachType.Value);
+                    mailUser.preferences.virusfilter.state = new VirusfilterStateEntity(virusfilterState.Value);
                 }
 
                 DumpEnv.addDebug("Dump mail user spam settings");
