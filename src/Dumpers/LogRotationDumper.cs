@@ -33,7 +33,7 @@ namespace psa9dumpagent.Dumpers
                 // An empty column becomes "0" so the schema never receives an empty count.
                 result.maxNumberOfLogfiles = rs["max_number_of_logfiles"];
                 if (string.IsNullOrEmpty(result.maxNumberOfLogfiles))
-                    result.maxNumberOfLogfiles = 0.ToString();
+                    result.maxNumberOfLogfiles = "0";
 
                 // The "period" column is read two ways: as a time period for "by_time" (compared
                 // case-insensitively), otherwise as a maximum size.

@@ -128,7 +128,7 @@ namespace psa9dumpagent.Dumpers
             catch (Exception exc)
             {
                 // Any failure drops attachment content for the whole domain, not just one user.
-                DumpEnv.onError(string.Format("Cannot dump autoresponder attachments"), exc);
+                DumpEnv.onError("Cannot dump autoresponder attachments", exc);
             }
             finally
             {
@@ -495,9 +495,7 @@ namespace psa9dumpagent.Dumpers
         {
             List<MailuserPermission> permissions = new List<MailuserPermission>();
 
-            // Both sides of the non-short-circuit & are evaluated; this is still safe when permId
-            // is null because comparing a string with != does not throw.
-            if (!(permId == null) & permId != string.Empty)
+            if (!string.IsNullOrEmpty(permId))
             {
                 using (PSASQLRecordSet permsRs = Db.query("SELECT `permission`, `value` FROM `Permissions` WHERE `id` = ?", permId))
                 {

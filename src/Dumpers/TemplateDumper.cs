@@ -121,10 +121,10 @@ namespace psa9dumpagent.Dumpers
                 string value = templateItemsData[templateItemName];
                 try
                 {
-                    Types.TemplateItemName name;
+                    TemplateItemName name;
                     try
                     {
-                        name = (Types.TemplateItemName)Enum.Parse(typeof(Types.TemplateItemName), templateItemName, true);
+                        name = (TemplateItemName)Enum.Parse(typeof(TemplateItemName), templateItemName, true);
                     }
                     catch (ArgumentException)
                     {
